@@ -22,7 +22,7 @@ namespace UnifiedIoLauncher
             DebugLog.Init(@"SOFTWARE\MellaDor\HPSATest", @"C:\ProgramData\MellaDor\HP Support Framework\Debug", "unifiedio", false);
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogWithProductInfo(Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name, System.Windows.Forms.Application.ProductVersion.ToString(), true);
+                DebugLog.LogWithProductInfo(Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name, System.Windows.Forms.Application.ProductVersion, true);
             }
         }
 
@@ -43,7 +43,7 @@ namespace UnifiedIoLauncher
 
             if (DebugLog.IsDebug)
             {
-                DebugLog.LogWithProductInfo(Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name, System.Windows.Forms.Application.ProductVersion.ToString(), false);
+                DebugLog.LogWithProductInfo(Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name, System.Windows.Forms.Application.ProductVersion, false);
             }
 
             Environment.Exit(1);
