@@ -17,7 +17,7 @@ namespace UnifiedIoLauncher
         static Program()
         {
             Timeout = GetTimeout();
-            IdleTimer = new Timer(ShutdownAfterIdle, null, Timeout, TimeSpan.FromMilliseconds(-1));
+            IdleTimer = new Timer(ShutdownAfterIdle, null, Timeout, System.Threading.Timeout.InfiniteTimeSpan);
 
             DebugLog.Init(@"SOFTWARE\MellaDor\HPSATest", @"C:\ProgramData\MellaDor\HP Support Framework\Debug", "unifiedio", false);
             if (DebugLog.IsDebug)
@@ -51,7 +51,7 @@ namespace UnifiedIoLauncher
 
         internal static void ResetIdleTimer()
         {
-            IdleTimer.Change(Timeout, TimeSpan.FromMilliseconds(-1));
+            IdleTimer.Change(Timeout, System.Threading.Timeout.InfiniteTimeSpan);
         }
 
         static void Main(string[] args)
